@@ -70,7 +70,23 @@ public class CustomUtils
     }
 
     public static void InitAds()
-    {}
+    {
+        IronSource.Agent.init("YOUR_IRONSOURCE_APP_KEY");
+
+        IronSourceEvents.onBannerAdLoadedEvent += () => { if (OnBannerLoaded != null) OnBannerLoaded(); };
+        IronSourceEvents.onRewardedVideoAdRewardedEvent += placement => videoRewardConfirmed = true;
+        IronSourceEvents.onRewardedVideoAdClosedEvent += () =>
+        {
+            System.Action callback = videoRewardConfirmed ? OnVideoCompleted : OnVideoCanceled;
+            videoRewardConfirmed = false;
+            if (callback != null) callback();
+        };
+        IronSourceEvents.onInterstitialAdClosedEvent += () =>
+        {
+            UpdateAdTimestamp();
+            if (OnInterstitielClosed != null) OnInterstitielClosed();
+        };
+    }
 
     public static void CallCustomAdFunction(CustomAdFunction func)
     {
@@ -113,7 +129,7 @@ public class CustomUtils
 
     public static void FetchRewardedVideo()
     {
-            
+        IronSource.Agent.loadRewardedVideo();
     }
 
     public static void ShowRewardedVideo()

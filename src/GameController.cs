@@ -1244,9 +1244,6 @@ public class GameController : MonoBehaviour
     {
 
         rewardedVideoTarget = RewardedVideoTarget.SKIP;
-        AndroidJavaObject currentActivity = new AndroidJavaClass("com.unity3d.player.UnityPlayer")
-         .GetStatic<AndroidJavaObject>("currentActivity");
-        currentActivity.Call("showVideo", transform.name);
 
         if (pressBuild)
         {
@@ -1255,6 +1252,9 @@ public class GameController : MonoBehaviour
         else
         {
             Debug.Log("视频Skip=" + transform.name);
+            AndroidJavaObject currentActivity = new AndroidJavaClass("com.unity3d.player.UnityPlayer")
+             .GetStatic<AndroidJavaObject>("currentActivity");
+            currentActivity.Call("showVideo", transform.name);
         }
     }
 

@@ -156,6 +156,8 @@ public class GlobalManager : TelbetorCallbackBehaviour
 
     public override void OnPromotionLoadResult (TelbetorPromo.OnPromotionResultArgs args)
     {
+        ContinueInit();
+
         if(promoLocked) // For when the promo result is slower than the level loading
         {
             return;
@@ -208,10 +210,14 @@ public class GlobalManager : TelbetorCallbackBehaviour
             {
                 FB.Init(() => FB.ActivateApp());
             }
+
+            Analytics.Initialize();
+            Analytics.ApplicationStartEvent();
         }
         else
         {
             instance.OptOut();
+            Analytics.Disable();
         }
 
         instance.Connect();

@@ -73,18 +73,25 @@ public class NotificationBoss : MonoBehaviour
     
     public static void RequestPermission()
     {
+        NotificationServices.RegisterForNotifications(NotificationType.Alert | NotificationType.Badge | NotificationType.Sound);
     }
 
     public static void ScheduleNotification()
     {
+        LocalNotification notification = new LocalNotification();
+        notification.fireDate = System.DateTime.Now.AddDays(1);
+        notification.alertBody = m_TextOptions[Random.Range(0, m_TextOptions.Count)];
+        NotificationServices.ScheduleLocalNotification(notification);
     }
 
     public static bool IsAllowedToNotify()
     {
-        return false;
+        return NotificationServices.enabledNotificationTypes != NotificationType.None;
     }
 
     public static void ClearAndCancelAllNotifications()
     {
+        NotificationServices.ClearLocalNotifications();
+        NotificationServices.CancelAllLocalNotifications();
     }
 }

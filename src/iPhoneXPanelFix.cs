@@ -26,6 +26,6 @@ public class iPhoneXPanelFix : MonoBehaviour {
 
     public static bool isIphoneX()
     {
-        return false;
+        return System.Array.IndexOf(hardcodedDevices, SystemInfo.deviceModel) >= 0;
     }
 }

@@ -1,0 +1,128 @@
+// The host's engine side: starts the scene, turns typed commands into frames, touches and button clicks, and prints the screen.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+public static class GameHost
+{
+    public static string Start(string prefsPath)
+    {
+        Engine.Reset();
+        prefsPath = Path.GetFullPath(prefsPath);
+        PlayerPrefs.Open(prefsPath);
+        Application.persistentDataPath = Path.GetDirectoryName(prefsPath);
+        GameData.Load();
+        SceneBuilder.MakeAssets();
+        Engine.RegisterScene(0, SceneBuilder.Build);
+        Engine.LoadScene(0);
+        Engine.Seconds(1);
+        return Show();
+    }
+
+    public static string Execute(string line)
+    {
+        var a = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (a.Length == 0) return Show();
+        try
+        {
+            switch (a[0])
+            {
+                case "tap":
+                    var p = Point(a, 1);
+                    Gesture(t => World(p), 0);
+                    break;
+                case "drag":
+                    Vector3 from = Point(a, 1), to = Point(a, 3);
+                    Gesture(t => World(Vector3.Lerp(from, to, t)), 12);
+                    break;
+                case "swipe":
+                    var dx = Number(a, 1);
+                    Gesture(t => new Vector3(Screen.width / 2f + dx * t, Screen.height / 2f, 0), 12);
+                    break;
+                case "click":
+                    var name = line.Trim().Substring(5).Trim();
+                    var error = Click(name);
+                    if (error != null) return "error: " + error;
+                    Engine.Seconds(1);
+                    break;
+                case "wait":
+                    Engine.Seconds(Number(a, 1));
+                    break;
+                case "show":
+                    break;
+                case "quit":
+                    Engine.Quit();
+                    PlayerPrefs.Save();
+                    return "bye";
+                default:
+                    return "error: unknown command '" + a[0] + "' (tap X Y, drag X1 Y1 X2 Y2, click NAME, swipe DX, wait SECONDS, show, quit)";
+            }
+        }
+        catch (FormatException e)
+        {
+            return "error: " + e.Message;
+        }
+        return Show();
+    }
+
+    // Every active Text and TextMesh as "name: text", every active button as "[name]", in creation order.
+    public static string Show()
+    {
+        var sb = new StringBuilder();
+        foreach (var c in Object.FindObjectsOfType<Component>())
+        {
+            var text = c is Text t && t.enabled ? t.text : c is TextMesh m ? m.text : null;
+            if (c is Button b && b.enabled) sb.Append('[').Append(c.name).Append("]\n");
+            else if (!string.IsNullOrEmpty(text))
+                sb.Append(c.name).Append(": ").Append(Regex.Replace(text, "<[^>]*>", "").Replace('\n', ' ')).Append('\n');
+        }
+        return sb.ToString().TrimEnd('\n');
+    }
+
+    static string Click(string name)
+    {
+        if (GameObject.Find("inputLocker") != null) return "input is locked";
+        foreach (var b in Object.FindObjectsOfType<Button>())
+            if (b.name == name && b.enabled)
+            {
+                if (!b.interactable) return "button '" + name + "' is not interactable";
+                b.onClick.Invoke();
+                return null;
+            }
+        return "no active button '" + name + "'";
+    }
+
+    // Presses at t = 0, moves to t = 1 over the given frames, holds, releases, then lets a few frames run.
+    static void Gesture(Func<float, Vector3> screenAt, int steps)
+    {
+        for (int i = 0; i <= steps + 2; i++)
+        {
+            Input.SetPointer(screenAt(steps == 0 ? 0 : Math.Min(1f, (float)i / steps)), true);
+            Engine.Frame();
+        }
+        Input.SetPointer(screenAt(1), false);
+        Engine.Frames(10);
+    }
+
+    static Vector3 World(Vector3 p)
+    {
+        var s = Camera.main.WorldToScreenPoint(p);
+        s.z = 0;
+        return s;
+    }
+
+    static Vector3 Point(string[] a, int i) => new Vector3(Number(a, i), Number(a, i + 1), 0);
+
+    static float Number(string[] a, int i)
+    {
+        float v;
+        if (i >= a.Length || !float.TryParse(a[i], NumberStyles.Float, CultureInfo.InvariantCulture, out v))
+            throw new FormatException(a[0] + " needs a number " + (i < a.Length ? "instead of '" + a[i] + "'" : "more"));
+        return v;
+    }
+}
