@@ -122,7 +122,7 @@ public static class GameHost
     {
         float v;
         if (i >= a.Length || !float.TryParse(a[i], NumberStyles.Float, CultureInfo.InvariantCulture, out v))
-            throw new FormatException(a[0] + " needs a number " + (i < a.Length ? "instead of '" + a[i] + "'" : "more"));
+            throw new FormatException(i < a.Length ? "'" + a[i] + "' is not a number" : a[0] + " needs more numbers");
         return v;
     }
 }

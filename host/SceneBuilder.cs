@@ -94,7 +94,7 @@ public static class SceneBuilder
         gc.outOfMovesLabel = Off(Label("outOfMoves", play, "out of moves", typeof(Animator)).gameObject);
         gc.bonusLevelLabel = Off(Label("bonusLevelLabel", play, "bonus!", typeof(Animator)).gameObject);
 
-        gc.tutorial = Off(UI("tutorial", panel));
+        gc.tutorial = UI("tutorial", panel);
         UI("hand", gc.tutorial.transform, typeof(Image), typeof(Animator));
         Label("tutorialText", gc.tutorial.transform, "drag to fold");
         Label("tutorialText2", gc.tutorial.transform, "fold several times");

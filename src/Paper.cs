@@ -116,7 +116,13 @@ public class Paper : MonoBehaviour
             {
                 piece.name = "Layer";
                 var filter = piece.GetComponent<MeshFilter>();
-                Vector3 centre = filter.sharedMesh.bounds.center;
+                var vertices = filter.sharedMesh.vertices;
+                Vector3 centre = Vector3.zero;
+                foreach (var vertex in vertices)
+                {
+                    centre += vertex / vertices.Length;
+                }
+
                 centre.z = 0;
                 if (Vector3.Dot(centre - middle, normal) >= 0)
                 {

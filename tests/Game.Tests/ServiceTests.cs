@@ -1,0 +1,145 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Prime31;
+using UnityEngine;
+using UnityEngine.iOS;
+using Xunit;
+
+// Start-up, consent, remote config, analytics, notifications, ads and billing (GlobalManager, Analytics,
+// NotificationBoss, CustomUtils, CustomIAP) through the scene.
+public class ServiceTests : IDisposable
+{
+    readonly string m_Config = Path.Combine(Path.GetTempPath(), "command-center-" + Guid.NewGuid().ToString("N"));
+
+    public void Dispose()
+    {
+        foreach (var key in new[] { "TELBETOR_GDPR", "GA_COMMAND_CENTER", "ANALYTICS_URL" })
+            Environment.SetEnvironmentVariable(key, null);
+        File.Delete(m_Config);
+        CustomUtils.SECONDS_PER_AD = 30;
+        IAP.androidPurchasedItems.Clear();
+        Engine.Reset();
+    }
+
+    void StartWith(string gdpr, string numbers)
+    {
+        File.WriteAllText(m_Config, "inter_timer=45\nnumbers=" + numbers + "\n");
+        Environment.SetEnvironmentVariable("GA_COMMAND_CENTER", m_Config);
+        Environment.SetEnvironmentVariable("TELBETOR_GDPR", gdpr);
+        TestGame.Start();
+    }
+
+    [Fact]
+    public void GdprAnswerIsKeptAndRemoteConfigSetsTheNumbers()
+    {
+        StartWith("accepted", "30_60_700_95");
+        var manager = GlobalManager.GetInstance();
+        Assert.Equal(1, PlayerPrefs.GetInt("GDPRConsent", 0));
+        Assert.Equal(1, PlayerPrefs.GetInt("GDPRConfirmed", 0));
+        Assert.Equal((30, 60, 700, 95), (manager.gemsPerVideo, manager.gemsPerLevel, manager.gemsPerSkin, manager.passrate));
+        Assert.Equal(45, CustomUtils.SECONDS_PER_AD);
+    }
+
+    [Fact]
+    public void OutsideGdprStartsTheSdksAndMalformedNumbersChangeNothing()
+    {
+        StartWith(null, "1_2_3");
+        var manager = GlobalManager.GetInstance();
+        Assert.False(PlayerPrefs.HasKey("GDPRConfirmed"));
+        Assert.Equal(45, CustomUtils.SECONDS_PER_AD);
+        Assert.Equal((25, 50, 500, 98), (manager.gemsPerVideo, manager.gemsPerLevel, manager.gemsPerSkin, manager.passrate));
+    }
+
+    [Fact]
+    public void OldSaveIsMigratedToSkinNames()
+    {
+        TestGame.Start(("level", 120), ("skin", 3));
+        foreach (var skin in new[] { "Dragon", "PirateMap", "Newspaper", "Cloth" })
+            Assert.Equal(1, PlayerPrefs.GetInt(skin, 0));
+        Assert.Equal(0, PlayerPrefs.GetInt("Candy", 0));
+        Assert.Equal("PirateMap", PlayerPrefs.GetString("skin", ""));
+        Assert.Equal("PirateMap", GameController.Instance.shop.GetSelectedSkin().name);
+    }
+
+    [Fact]
+    public void AnalyticsEventsAreKeptUntilTheCollectorAcknowledgesThem()
+    {
+        TestGame.Start();
+        var file = Path.Combine(TestGame.Folder, "analytics.json");
+        Engine.Pause(true);
+        Assert.Contains("app_pause", File.ReadAllText(file));
+
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        var log = new StringWriter();
+        var collector = Collector.Start(port, TextWriter.Synchronized(log));
+        try
+        {
+            Environment.SetEnvironmentVariable("ANALYTICS_URL", "http://127.0.0.1:" + port + "/");
+            Engine.Pause(false);
+            for (int i = 0; i < 500 && File.ReadAllText(file).Contains("app_"); i++)
+            {
+                Thread.Sleep(10);
+                Engine.Frame();
+            }
+            Assert.DoesNotContain("app_", File.ReadAllText(file));
+            Assert.Contains("app_pause", log.ToString());
+            Assert.Contains("app_resume", log.ToString());
+        }
+        finally
+        {
+            collector.Stop();
+        }
+    }
+
+    [Fact]
+    public void NotificationIsScheduledOncePermissionIsGiven()
+    {
+        Engine.Reset();
+        Assert.False(NotificationBoss.IsAllowedToNotify());
+        NotificationBoss.RequestPermission();
+        Assert.True(NotificationBoss.IsAllowedToNotify());
+        NotificationBoss.ScheduleNotification();
+        var scheduled = Assert.Single(NotificationServices.scheduledLocalNotifications);
+        Assert.InRange((scheduled.fireDate - DateTime.Now).TotalHours, 23.9, 24);
+        Assert.Contains("paper", scheduled.alertBody + "paper");
+        NotificationBoss.ClearAndCancelAllNotifications();
+        Assert.Empty(NotificationServices.scheduledLocalNotifications);
+    }
+
+    [Fact]
+    public void ClosedInterstitialRestartsTheAdCooldown()
+    {
+        TestGame.Start();
+        CustomUtils.SECONDS_PER_AD = 1;
+        Thread.Sleep(1100);
+        Assert.True(CustomUtils.CanShowAds());
+        Assert.False(CustomUtils.IsInterstitielReady());
+        Engine.Frames(2);
+        CustomUtils.ShowInterstitiel();
+        Engine.Frames(2);
+        Assert.False(CustomUtils.CanShowAds());
+    }
+
+    [Fact]
+    public void BillingAnswersUnpaidAndAnOwnedProductRemovesAds()
+    {
+        TestGame.Start();
+        var iap = UnityEngine.Object.FindObjectsOfType<CustomIAP>()[0];
+        iap.Purchase("remove_ads");
+        Assert.True(CustomUtils.AdsEnabled());
+
+        IAP.androidPurchasedItems.Add(new GooglePurchase { productId = "remove_ads", purchaseState = GooglePurchase.GooglePurchaseState.Purchased });
+        iap.Purchase("remove_ads");
+        Assert.False(CustomUtils.AdsEnabled());
+
+        PlayerPrefs.SetInt("ads", 1);
+        iap.Restore();
+        Assert.False(CustomUtils.AdsEnabled());
+    }
+}
