@@ -30,8 +30,6 @@ namespace UnityEngine
         internal static double s_Time;
         internal static int s_Frame, s_PendingScene = -1;
 
-        public static event Action OnReset;
-
         public static void RegisterScene(int buildIndex, Action build) => s_Scenes[buildIndex] = build;
 
         // Unloads every scene object not kept, builds the scene with Awake put off, then wakes its active behaviours in creation order.
@@ -109,7 +107,6 @@ namespace UnityEngine
             PlayerPrefs.ResetMemory();
             Shader.ResetGlobals();
             iOS.NotificationServices.ResetDevice();
-            OnReset?.Invoke();
         }
 
         static bool Live(MonoBehaviour mb) => !mb.m_Destroyed && mb.m_Awake && !mb.m_GameObject.m_Asset;

@@ -16,7 +16,7 @@ public class ServiceTests : IDisposable
 
     public void Dispose()
     {
-        foreach (var key in new[] { "TELBETOR_GDPR", "GA_COMMAND_CENTER", "ANALYTICS_URL" })
+        foreach (var key in new[] { "TELBETOR_GDPR", "GA_COMMAND_CENTER", "ANALYTICS_URL", "DEVICE_MODEL" })
             Environment.SetEnvironmentVariable(key, null);
         File.Delete(m_Config);
         CustomUtils.SECONDS_PER_AD = 30;
@@ -141,5 +141,22 @@ public class ServiceTests : IDisposable
         PlayerPrefs.SetInt("ads", 1);
         iap.Restore();
         Assert.False(CustomUtils.AdsEnabled());
+    }
+
+    [Fact]
+    public void RateUsDialogShaderGlobalsAndIphoneXCheck()
+    {
+        TestGame.Start();
+        Assert.DoesNotContain("rateUsText", GameHost.Show());
+        GameController.Instance.ShowRateUsAndroid();
+        Assert.Contains("rateUsText: rate us", GameHost.Show());
+
+        float hue = Shader.GetGlobalFloat("SlimeColorHue");
+        Engine.Frames(10);
+        Assert.NotEqual(hue, Shader.GetGlobalFloat("SlimeColorHue"));
+
+        Assert.False(iPhoneXPanelFix.isIphoneX());
+        Environment.SetEnvironmentVariable("DEVICE_MODEL", "iPhone11,2");
+        Assert.True(iPhoneXPanelFix.isIphoneX());
     }
 }
