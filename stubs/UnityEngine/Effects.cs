@@ -12,7 +12,6 @@ public class ParticleSystem : Component
     public int particleCount { get; private set; }
     public EmissionModule emission => new EmissionModule(this);
     public void Play() => isPlaying = true;
-    public void Stop() => isPlaying = false;
     public void Emit(int count) => particleCount += count;
 
     // A view, as in Unity: writes go through to the particle system.
@@ -22,7 +21,6 @@ public class ParticleSystem : Component
         internal EmissionModule(ParticleSystem system) { m_System = system; }
         public bool enabled { get => m_System.m_EmissionEnabled; set => m_System.m_EmissionEnabled = value; }
         public void SetBursts(Burst[] bursts) => m_System.m_Bursts = (Burst[])bursts.Clone();
-        public Burst GetBurst(int index) => m_System.m_Bursts[index];
     }
 
     public struct Burst
@@ -42,7 +40,6 @@ public class Animator : Behaviour
     public void Play(string stateName) => CurrentState = stateName;
     public void Play(string stateName, int layer, float normalizedTime) => CurrentState = stateName;
     public void SetBool(string name, bool value) => m_Bools[name] = value;
-    public bool GetBool(string name) => m_Bools.GetValueOrDefault(name);
     // A copy starts afresh, as Unity's runtime animator state is not copied.
     protected internal override void OnCloned() { m_Bools = new Dictionary<string, bool>(); CurrentState = null; }
 }

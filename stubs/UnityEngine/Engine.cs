@@ -266,7 +266,6 @@ namespace UnityEngine
     {
         public static float time => (float)Engine.s_Time;
         public static float deltaTime => 1f / 60f;
-        public static int frameCount => Engine.s_Frame;
     }
 
     public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32, Mouse0 = 323 }
@@ -328,7 +327,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.WriteLine("Error: " + message);
     }
 }

@@ -5,6 +5,5 @@ public class EventSystem : MonoBehaviour
 {
     public static EventSystem current { get; set; }
     public GameObject currentSelectedGameObject { get; set; }
-    public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
     void OnEnable() { current = this; }
 }

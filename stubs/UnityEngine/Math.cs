@@ -85,8 +85,6 @@ public struct Color
     public static Color white => new Color(1, 1, 1);
     public static Color black => new Color(0, 0, 0);
     public static Color grey => new Color(.5f, .5f, .5f);
-    public static Color gray => grey;
-    public static Color red => new Color(1, 0, 0);
     public static Color green => new Color(0, 1, 0);
     public static Color Lerp(Color p, Color q, float t)
     {
@@ -127,7 +125,7 @@ public static class ColorUtility
 
 public static class Mathf
 {
-    public const float PI = (float)Math.PI, Deg2Rad = PI / 180f, Rad2Deg = 180f / PI, Epsilon = float.Epsilon;
+    public const float PI = (float)Math.PI, Deg2Rad = PI / 180f;
     public static float Abs(float f) => Math.Abs(f);
     public static int Abs(int i) => Math.Abs(i);
     public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
@@ -147,16 +145,13 @@ public static class Mathf
     public static float Sin(float f) => (float)Math.Sin(f);
     public static float Cos(float f) => (float)Math.Cos(f);
     public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
-    public static bool Approximately(float a, float b) => Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
 }
 
 public struct Rect
 {
     public float x, y, width, height;
     public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-    public float xMin => x;
     public float yMin => y;
-    public float xMax => x + width;
     public float yMax => y + height;
     public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
 }

@@ -24,21 +24,7 @@ public class Mesh : Object
     public void SetTriangles(int[] triangles, int submesh) => m_Sub[submesh] = (int[])triangles.Clone();
     public int[] GetTriangles(int submesh) => (int[])m_Sub[submesh].Clone();
 
-    public void Clear() { m_Vertices = m_Normals = new Vector3[0]; m_Uv = new Vector2[0]; m_Sub = new List<int[]> { new int[0] }; bounds = default(Bounds); }
-
     public void RecalculateBounds() => bounds = BoundsOf(m_Vertices, Vector3.zero);
-
-    public void RecalculateNormals()
-    {
-        var n = new Vector3[m_Vertices.Length];
-        foreach (var t in m_Sub)
-            for (int i = 0; i + 2 < t.Length; i += 3)
-            {
-                Vector3 a = m_Vertices[t[i]], f = Vector3.Cross(m_Vertices[t[i + 1]] - a, m_Vertices[t[i + 2]] - a);
-                n[t[i]] += f; n[t[i + 1]] += f; n[t[i + 2]] += f;
-            }
-        m_Normals = n.Select(v => v.normalized).ToArray();
-    }
 
     internal static Bounds BoundsOf(IList<Vector3> points, Vector3 empty)
     {
@@ -108,14 +94,9 @@ public class LineRenderer : Renderer
     public bool useWorldSpace { get; set; } = true;
     public Color startColor { get; set; } = Color.white;
     public Color endColor { get; set; } = Color.white;
-    public float startWidth { get; set; } = 1f;
-    public float endWidth { get; set; } = 1f;
-    public float widthMultiplier { get; set; } = 1f;
     public int positionCount { get => m_Positions.Length; set => Array.Resize(ref m_Positions, value); }
     public void SetPosition(int index, Vector3 position) => m_Positions[index] = position;
     public Vector3 GetPosition(int index) => m_Positions[index];
-    public void SetPositions(Vector3[] positions) => Array.Copy(positions, m_Positions, Math.Min(positions.Length, m_Positions.Length));
-    public int GetPositions(Vector3[] positions) { int n = Math.Min(positions.Length, m_Positions.Length); Array.Copy(m_Positions, positions, n); return n; }
     protected override IList<Vector3> WorldPoints() => useWorldSpace ? m_Positions : m_Positions.Select(p => transform.TransformPoint(p)).ToArray();
 }
 
@@ -142,17 +123,13 @@ public class Material : Object
     Dictionary<string, object> m_Props = new Dictionary<string, object> { { "_Color", Color.white } };
 
     public Material(string name) { this.name = name; }
-    public Material(Material source) { name = source.name; mainTexture = source.mainTexture; m_Props = new Dictionary<string, object>(source.m_Props); }
+    public Material(Material source) { name = source.name; m_Props = new Dictionary<string, object>(source.m_Props); }
 
-    public Texture mainTexture { get; set; }
     public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
     T Get<T>(string key) => m_Props.TryGetValue(key, out var v) && v is T t ? t : default(T);
-    public void SetFloat(string name, float value) => m_Props[name] = value;
-    public float GetFloat(string name) => Get<float>(name);
     public void SetColor(string name, Color value) => m_Props[name] = value;
     public Color GetColor(string name) => Get<Color>(name);
     public void SetTextureOffset(string name, Vector2 value) => m_Props[name + "_ST"] = value;
-    public Vector2 GetTextureOffset(string name) => Get<Vector2>(name + "_ST");
 }
 
 public class Shader : Object

@@ -152,10 +152,8 @@ public class MonoBehaviour : Behaviour
     internal bool m_Awake, m_OnEnabled, m_Started;
     public void Invoke(string methodName, float time) => Engine.s_Invokes.Add(new Engine.Inv { b = this, name = methodName, due = Engine.s_Time + time });
     public void CancelInvoke(string methodName = null) => Engine.s_Invokes.RemoveAll(i => i.b == (object)this && (methodName == null || i.name == methodName));
-    public bool IsInvoking(string methodName) => Engine.s_Invokes.Exists(i => i.b == (object)this && i.name == methodName);
     public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCo(this, routine);
     public void StopAllCoroutines() => Engine.StopCos(this);
-    public static void print(object message) => Debug.Log(message);
 }
 
 public class ScriptableObject : Object
@@ -166,7 +164,7 @@ public class ScriptableObject : Object
 public sealed class SerializeField : Attribute { }
 public sealed class HideInInspector : Attribute { }
 public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-public sealed class CreateAssetMenuAttribute : Attribute { public string menuName { get; set; } public string fileName { get; set; } }
+public sealed class CreateAssetMenuAttribute : Attribute { public string menuName { get; set; } }
 public class UnityException : Exception { public UnityException(string message) : base(message) { } }
 
 static class Cloner

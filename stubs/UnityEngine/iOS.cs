@@ -11,8 +11,6 @@ public class LocalNotification
 {
     public DateTime fireDate { get; set; }
     public string alertBody { get; set; }
-    public string soundName { get; set; }
-    public int applicationIconBadgeNumber { get; set; }
 }
 
 public static class NotificationServices
@@ -35,7 +33,6 @@ public static class NotificationServices
 
     // A scheduled notification whose time has passed counts as delivered until cleared.
     public static LocalNotification[] scheduledLocalNotifications => s_Scheduled.FindAll(n => n.fireDate > DateTime.Now).ToArray();
-    public static int localNotificationCount => s_Scheduled.Count - scheduledLocalNotifications.Length;
     public static void ClearLocalNotifications() => s_Scheduled.RemoveAll(n => n.fireDate <= DateTime.Now);
     public static void CancelAllLocalNotifications() => s_Scheduled.RemoveAll(n => n.fireDate > DateTime.Now);
 
