@@ -9,6 +9,9 @@ using UnityEngine.UI;
 
 public static class SceneBuilder
 {
+    // The size of the goal and paper render textures, fine enough that one row of WinChecker's cells along a goal edge stays inside the pass margin.
+    public const int RenderTextureSize = 512;
+
     static GameObject s_ShopButtonPrefab, s_RateUsPrefab;
     static Sprite[] s_BgSprites, s_MoreButtonSkins;
 
@@ -41,8 +44,8 @@ public static class SceneBuilder
         gc.bonusLevels = GameData.bonusLevels;
         gc.accuracyDots = new List<Vector3>();
         Set(gc, "m_levelPack", GameData.levelPack);
-        Set(gc, "m_goalTexture", new RenderTexture(128, 128, 0));
-        Set(gc, "m_paperTexture", new RenderTexture(128, 128, 0));
+        Set(gc, "m_goalTexture", new RenderTexture(RenderTextureSize, RenderTextureSize, 0));
+        Set(gc, "m_paperTexture", new RenderTexture(RenderTextureSize, RenderTextureSize, 0));
         Set(gc, "m_rateUsPrefab", s_RateUsPrefab);
         gc.bgSprites = s_BgSprites;
         gc.moreButtonSkins = s_MoreButtonSkins;

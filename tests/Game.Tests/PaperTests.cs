@@ -15,18 +15,22 @@ public class PaperTests
         return line;
     }
 
-    static WinChecker Checker() => new WinChecker(new RenderTexture(128, 128, 0), new RenderTexture(128, 128, 0));
+    static WinChecker Checker() => new WinChecker(new RenderTexture(SceneBuilder.RenderTextureSize, SceneBuilder.RenderTextureSize, 0),
+        new RenderTexture(SceneBuilder.RenderTextureSize, SceneBuilder.RenderTextureSize, 0));
 
+    // The game's pass rate is 98%: a fold a hair short of the goal's edge passes, a clearly short one doesn't.
     [Fact]
     public void FoldOntoHalfScoresFullAndOffFoldLess()
     {
         UnityEngine.Engine.Reset();
         var paper = new GameObject("Paper").AddComponent<Paper>();
         var checker = Checker();
-        checker.UpdateGoal(Goal(-1.5f, -1.5f, -1.5f, 1.5f, 0, 1.5f, 0, -1.5f), null);
-        paper.FinishFold(new Vector3(-1, 0), new Vector3(1, 0));
+        checker.UpdateGoal(Goal(-1.5f, -1.5f, 1.5f, -1.5f, -1.5f, 1.5f), null);
+        paper.FinishFold(new Vector3(-1.2f, -1.2f), new Vector3(1.2f, 1.2f));
         Assert.Equal(100f, checker.CalculateWinPercentage(paper), 3);
-        paper.FinishFold(new Vector3(-0.8f, 0), new Vector3(1.2f, 0));
+        paper.FinishFold(new Vector3(-1.19f, -1.19f), new Vector3(1.2f, 1.2f));
+        Assert.InRange(checker.CalculateWinPercentage(paper), 98f, 100f);
+        paper.FinishFold(new Vector3(-1f, -1f), new Vector3(1.2f, 1.2f));
         Assert.InRange(checker.CalculateWinPercentage(paper), 50f, 98f);
     }
 
