@@ -1,4 +1,4 @@
-// Stand-in for the GameAnalytics SDK: events kept in Events and printed; remote config from the key=value file named by GA_COMMAND_CENTER.
+// Stand-in for the GameAnalytics SDK: events kept in Events and printed once initialized (dropped before); remote config from the key=value file named by GA_COMMAND_CENTER.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,9 +10,11 @@ namespace GameAnalyticsSDK
     {
         public static readonly List<string> Events = new List<string>();
         public static event Action OnCommandCenterUpdatedEvent;
+        static bool s_Initialized, s_Dropped;
 
         public static void Initialize()
         {
+            s_Initialized = true;
             Debug.Log("GA: initialized");
             Engine.Post(() => OnCommandCenterUpdatedEvent?.Invoke());
         }
@@ -45,8 +47,20 @@ namespace GameAnalyticsSDK
 
         static void Add(string e)
         {
+            if (!s_Initialized)
+            {
+                if (!s_Dropped) Debug.Log("GA: not initialized, events dropped");
+                s_Dropped = true;
+                return;
+            }
             Events.Add(e);
             Debug.Log("GA: " + e);
+        }
+
+        internal static void Reset()
+        {
+            s_Initialized = s_Dropped = false;
+            Events.Clear();
         }
     }
 }

@@ -107,6 +107,7 @@ namespace UnityEngine
             PlayerPrefs.ResetMemory();
             Shader.ResetGlobals();
             iOS.NotificationServices.ResetDevice();
+            GameAnalyticsSDK.GameAnalytics.Reset();
         }
 
         static bool Live(MonoBehaviour mb) => !mb.m_Destroyed && mb.m_Awake && !mb.m_GameObject.m_Asset;

@@ -1,6 +1,8 @@
-// Stand-in for Unity's iOS local notifications: a device that grants every request and prints what is scheduled.
+// Stand-in for Unity's iOS local notifications: a device that asks the player once (NOTIFICATIONS=denied refuses), keeps the answer
+// in a file in the game's data folder, and prints what is scheduled.
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace UnityEngine.iOS;
 
@@ -17,12 +19,19 @@ public static class NotificationServices
 {
     static List<LocalNotification> s_Scheduled = new List<LocalNotification>();
 
-    public static NotificationType enabledNotificationTypes { get; private set; }
+    static string PermissionFile => Path.Combine(Application.persistentDataPath, "notifications.txt");
 
+    public static NotificationType enabledNotificationTypes =>
+        File.Exists(PermissionFile) ? Enum.Parse<NotificationType>(File.ReadAllText(PermissionFile)) : NotificationType.None;
+
+    // Like a phone, the player is asked once; later requests keep the first answer.
     public static void RegisterForNotifications(NotificationType notificationTypes, bool registerForRemote = false)
     {
-        enabledNotificationTypes = notificationTypes;
-        Debug.Log("iOS: notifications granted: " + notificationTypes);
+        if (File.Exists(PermissionFile)) return;
+        bool refused = Environment.GetEnvironmentVariable("NOTIFICATIONS") == "denied";
+        Directory.CreateDirectory(Application.persistentDataPath);
+        File.WriteAllText(PermissionFile, (refused ? NotificationType.None : notificationTypes).ToString());
+        Debug.Log(refused ? "iOS: notifications refused" : "iOS: notifications granted: " + notificationTypes);
     }
 
     public static void ScheduleLocalNotification(LocalNotification notification)
@@ -36,9 +45,5 @@ public static class NotificationServices
     public static void ClearLocalNotifications() => s_Scheduled.RemoveAll(n => n.fireDate <= DateTime.Now);
     public static void CancelAllLocalNotifications() => s_Scheduled.RemoveAll(n => n.fireDate > DateTime.Now);
 
-    internal static void ResetDevice()
-    {
-        s_Scheduled.Clear();
-        enabledNotificationTypes = NotificationType.None;
-    }
+    internal static void ResetDevice() => s_Scheduled.Clear();
 }

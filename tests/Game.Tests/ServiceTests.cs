@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using GameAnalyticsSDK;
 using Prime31;
 using UnityEngine;
 using UnityEngine.iOS;
@@ -16,7 +17,7 @@ public class ServiceTests : IDisposable
 
     public void Dispose()
     {
-        foreach (var key in new[] { "TELBETOR_GDPR", "GA_COMMAND_CENTER", "ANALYTICS_URL", "DEVICE_MODEL" })
+        foreach (var key in new[] { "TELBETOR_GDPR", "GA_COMMAND_CENTER", "ANALYTICS_URL", "DEVICE_MODEL", "NOTIFICATIONS" })
             Environment.SetEnvironmentVariable(key, null);
         File.Delete(m_Config);
         CustomUtils.SECONDS_PER_AD = 30;
@@ -41,6 +42,18 @@ public class ServiceTests : IDisposable
         Assert.Equal(1, PlayerPrefs.GetInt("GDPRConfirmed", 0));
         Assert.Equal((30, 60, 700, 95), (manager.gemsPerVideo, manager.gemsPerLevel, manager.gemsPerSkin, manager.passrate));
         Assert.Equal(45, CustomUtils.SECONDS_PER_AD);
+    }
+
+    [Fact]
+    public void DeclinedConsentSendsNoGameAnalyticsEvents()
+    {
+        StartWith("declined", "30_60_700_95");
+        Assert.Equal(0, PlayerPrefs.GetInt("GDPRConsent", 1));
+        GameHost.Execute("drag 1.2 0 -1.2 0");
+        GameHost.Execute("wait 2");
+        Assert.Equal(2, PlayerPrefs.GetInt("level", 1));
+        Assert.Empty(GameAnalytics.Events);
+        Assert.Equal(50, GlobalManager.GetInstance().gemsPerLevel);
     }
 
     [Fact]
@@ -97,18 +110,30 @@ public class ServiceTests : IDisposable
         }
     }
 
-    [Fact]
-    public void NotificationIsScheduledOncePermissionIsGiven()
+    static void WinLevelThree()
     {
-        Engine.Reset();
-        Assert.False(NotificationBoss.IsAllowedToNotify());
-        NotificationBoss.RequestPermission();
+        TestGame.Start(("level", 3), ("LevelPack_Tutorial_LevelIndex", 2));
+        foreach (var command in new[] { "drag 1.2 0 -1.2 0", "drag -0.75 1.2 -0.75 -1.2", "wait 13" })
+            GameHost.Execute(command);
+    }
+
+    [Fact]
+    public void PermissionGivenAfterLevelThreeReschedulesTheReminderAtRelaunch()
+    {
+        WinLevelThree();
         Assert.True(NotificationBoss.IsAllowedToNotify());
-        NotificationBoss.ScheduleNotification();
+        GameHost.Execute("quit");
+        TestGame.Relaunch();
         var scheduled = Assert.Single(NotificationServices.scheduledLocalNotifications);
         Assert.InRange((scheduled.fireDate - DateTime.Now).TotalHours, 23.9, 24);
-        Assert.Contains("paper", scheduled.alertBody + "paper");
-        NotificationBoss.ClearAndCancelAllNotifications();
+    }
+
+    [Fact]
+    public void RefusedPermissionIsReportedAndNothingIsScheduled()
+    {
+        Environment.SetEnvironmentVariable("NOTIFICATIONS", "denied");
+        WinLevelThree();
+        Assert.Contains("dimension01 notification_disabled", GameAnalytics.Events);
         Assert.Empty(NotificationServices.scheduledLocalNotifications);
     }
 
