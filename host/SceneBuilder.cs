@@ -72,9 +72,9 @@ public static class SceneBuilder
         Make("shine", gc.hiddenItem.transform, typeof(SpriteRenderer));
 
         var canvas = UI("Canvas", null, typeof(Canvas), typeof(CanvasScaler)).transform;
-        var panel = UI("SafeArea", canvas, typeof(iPhoneXPanelFix)).transform;
+        var panel = Stretch(UI("SafeArea", canvas, typeof(iPhoneXPanelFix))).transform;
 
-        var menu = (gc.menuUI = UI("menu", panel)).transform;
+        var menu = (gc.menuUI = Stretch(UI("menu", panel))).transform;
         gc.customizeButton = Btn("customize", menu, gc.OpenShop, typeof(Animator));
         UI("icon", gc.customizeButton.transform, typeof(Image));
         Label("customizeText", gc.customizeButton.transform, "skins");
@@ -82,12 +82,14 @@ public static class SceneBuilder
         gc.noAdsButton = Btn("noAds", menu, gc.TryRemoveAds);
         gc.restoreButton = Btn("restore", menu, gc.TryRestore);
 
-        var play = (gc.gameplayUI = UI("gameplay", panel)).transform;
+        var play = (gc.gameplayUI = Stretch(UI("gameplay", panel))).transform;
         gc.levelLabelField = Label("levelLabel", play, "");
         gc.levelLabelField.gameObject.AddComponent<Button>().onClick.AddListener(gc.PressRoutine);
         gc.restartButton = Off(Btn("restart", play, gc.RestartLevel, typeof(Animator)));
         gc.skipButton = Btn("skip", play, gc.TrySkipLevel);
-        gc.skipButton.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 155);
+        var skip = gc.skipButton.GetComponent<RectTransform>();
+        skip.anchorMin = skip.anchorMax = skip.pivot = new Vector2(0.5f, 1);
+        skip.anchoredPosition = new Vector2(0, 155);
         Label("skipText", gc.skipButton.transform, "skip");
         gc.remainingUi = UI("remaining", play);
         gc.foldIcons = Enumerable.Range(1, 5).Select(i => UI("fold" + i, gc.remainingUi.transform, typeof(Image)).GetComponent<Image>()).ToArray();
@@ -97,12 +99,12 @@ public static class SceneBuilder
         gc.outOfMovesLabel = Off(Label("outOfMoves", play, "out of moves", typeof(Animator)).gameObject);
         gc.bonusLevelLabel = Off(Label("bonusLevelLabel", play, "bonus!", typeof(Animator)).gameObject);
 
-        gc.tutorial = UI("tutorial", panel);
+        gc.tutorial = Stretch(UI("tutorial", panel));
         UI("hand", gc.tutorial.transform, typeof(Image), typeof(Animator));
         Label("tutorialText", gc.tutorial.transform, "drag to fold");
         Label("tutorialText2", gc.tutorial.transform, "fold several times");
 
-        gc.gameoverUI = Off(UI("gameover", panel, typeof(Image)));
+        gc.gameoverUI = Off(Stretch(UI("gameover", panel, typeof(Image))));
         var over = gc.gameoverUI.transform;
         gc.gameoverUI_Label = Label("gameoverLabel", over, "");
         gc.bonusLevelLabelField = Label("bonusCaption", over, "");
@@ -121,10 +123,11 @@ public static class SceneBuilder
         gc.gameoverRestartButton = Off(Btn("gameoverRestart", panel, gc.GameoverAction));
         Label("gameoverRestartText", gc.gameoverRestartButton.transform, "restart");
 
-        var shopPanel = (gc.shopUI = UI("shopPanel", panel)).transform;
+        var shopPanel = (gc.shopUI = Stretch(UI("shopPanel", panel))).transform;
         var shopGo = UI("shop", shopPanel, typeof(ShopController));
         shopGo.GetComponent<RectTransform>().sizeDelta = new Vector2(800, 600);
-        UI("content", UI("viewport", shopGo.transform).transform);
+        var content = UI("content", Stretch(UI("viewport", shopGo.transform)).transform).GetComponent<RectTransform>();
+        content.anchorMin = content.anchorMax = content.pivot = new Vector2(0, 0.5f);
         Off(UI("roulette", shopGo.transform, typeof(Image)));
         Off(UI("rouletteFrame", shopGo.transform, typeof(Image)));
         var shop = gc.shop = shopGo.GetComponent<ShopController>();
@@ -167,6 +170,16 @@ public static class SceneBuilder
     {
         var go = UI(name, parent, more.Prepend(typeof(Button)).Prepend(typeof(Image)).ToArray());
         go.GetComponent<Button>().onClick.AddListener(onClick);
+        return go;
+    }
+
+    // Anchored to its parent's corners with no margin: the parent's rect, whatever its size.
+    static GameObject Stretch(GameObject go)
+    {
+        var r = go.GetComponent<RectTransform>();
+        r.anchorMin = Vector2.zero;
+        r.anchorMax = Vector2.one;
+        r.sizeDelta = Vector2.zero;
         return go;
     }
 

@@ -21,11 +21,11 @@ public class IronSource
     public void displayBanner() { Debug.Log("IronSource: banner " + (banner ? "displayed" : "not loaded")); }
     public void destroyBanner() { banner = false; Debug.Log("IronSource: banner destroyed"); }
 
-    public void loadInterstitial() { interstitial = true; }
+    public void loadInterstitial() { interstitial = true; Debug.Log("IronSource: interstitial loaded"); }
     public bool isInterstitialReady() { return interstitial; }
     public void showInterstitial() { if (Use(ref interstitial, "interstitial")) IronSourceEvents.Raise(1); }
 
-    public void loadRewardedVideo() { video = true; }
+    public void loadRewardedVideo() { video = true; Debug.Log("IronSource: rewarded video loaded"); }
     public bool isRewardedVideoAvailable() { return video; }
     public void showRewardedVideo() { if (Use(ref video, "rewarded video")) IronSourceEvents.Raise(2); }
 

@@ -108,6 +108,7 @@ namespace UnityEngine
             Shader.ResetGlobals();
             iOS.NotificationServices.ResetDevice();
             GameAnalyticsSDK.GameAnalytics.Reset();
+            global::IronSource.Agent = new global::IronSource();
         }
 
         static bool Live(MonoBehaviour mb) => !mb.m_Destroyed && mb.m_Awake && !mb.m_GameObject.m_Asset;

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -35,9 +36,9 @@ public class JobTests : IDisposable
         var screen = TestGame.Start();
         Assert.Contains("levelLabel: 关卡 1", screen);
         Assert.Contains("tutorialText: 拖纸折叠", screen);
-        Assert.Contains("skipText: 跳过", screen);
+        Assert.DoesNotContain("[skip]", screen);
         Assert.True(GameController.Instance.playing);
-        Assert.Equal("Paper", GameController.Instance.paper.GetComponentInChildren<MeshRenderer>().sharedMaterial.name);
+        Assert.StartsWith("paper: Paper x -1.50..1.50 y -1.50..1.50\n", screen);
     }
 
     [Fact]
@@ -83,12 +84,10 @@ public class JobTests : IDisposable
     public void TwoRestartsBringTheSkipButtonAndSkipAdvances()
     {
         TestGame.Start(("level", 2), ("LevelPack_Tutorial_LevelIndex", 1));
-        Func<float> skipY = () => GameObject.Find("skip").GetComponent<RectTransform>().anchoredPosition.y;
-        Run("click restart", "wait 1");
-        Assert.True(skipY() > 100);
-        Run("click restart", "wait 1");
+        Assert.DoesNotContain("[skip]", Run("click restart", "wait 1"));
+        Assert.Equal("error: no active button 'skip'", Run("click skip"));
+        Assert.Contains("[skip]\nskipText: 跳过", Run("click restart", "wait 1"));
         Assert.Equal(2, Pref("restartCount"));
-        Assert.True(skipY() < 0);
         var screen = Run("click skip", "wait 1");
         Assert.Equal(3, Pref("level"));
         Assert.Equal(0, Pref("restartCount"));
@@ -153,12 +152,13 @@ public class JobTests : IDisposable
         var screen = Run("click customize");
         Assert.Contains("[Paper]", screen);
         Assert.Contains("[Dragon]", screen);
+        Assert.Contains("[Candy] icon lock", screen);
         Run("click Dragon");
         Assert.Equal("Dragon", PlayerPrefs.GetString("skin", ""));
         screen = Run("click Dragon", "wait 1");
         Assert.Contains("[customize]", screen);
         Assert.DoesNotContain("[Dragon]", screen);
-        Assert.Equal("Dragon", GameController.Instance.paper.GetComponentInChildren<MeshRenderer>().sharedMaterial.name);
+        Assert.StartsWith("paper: Dragon ", screen);
 
         Run("click customize", "click unlock", "wait 5");
         Assert.Equal(100, Pref("gems"));
@@ -170,6 +170,7 @@ public class JobTests : IDisposable
         screen = Run("swipe -400", "wait 1");
         Assert.Equal(2, shop.packId);
         Assert.Contains("price: 1000", screen);
+        Assert.DoesNotContain("[Paper]", screen);
     }
 
     [Fact]
@@ -177,11 +178,26 @@ public class JobTests : IDisposable
     {
         TestGame.Start();
         for (int i = 0; i < 10; i++) Run("click levelLabel");
-        Run("click restart", "wait 1");
+        Run("click restart", "wait 1", "click restart", "wait 1");
         Assert.True(GameController.Instance.pressBuild);
         Assert.False(GameController.Instance.shop.CanUnlockNewSkins());
         Assert.False(GameController.Instance.tutorial.activeSelf);
         Run("click skip", "wait 1");
         Assert.Equal(2, Pref("level"));
+    }
+
+    [Fact]
+    public void PauseAndResumeAreSentToTheGame()
+    {
+        TestGame.Start();
+        Run("pause");
+        Assert.Equal("error: the game is paused (resume first)", Run("drag 1.2 0 -1.2 0"));
+        Assert.False(IronSource.Agent.isInterstitialReady());
+        Run("resume");
+        Assert.True(IronSource.Agent.isInterstitialReady());
+        var events = File.ReadAllText(Path.Combine(TestGame.Folder, "analytics.json"));
+        Assert.Contains("app_pause", events);
+        Assert.Contains("app_resume", events);
+        Assert.Equal(1, PlayerPrefs.GetInt("level", 1));
     }
 }

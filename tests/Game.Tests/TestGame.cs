@@ -23,10 +23,11 @@ static class TestGame
         return Relaunch();
     }
 
-    // The app started again on the same phone. A new process would not keep NotificationBoss's static flag.
+    // The app started again on the same phone. A new process would not keep these static flags.
     public static string Relaunch()
     {
         typeof(NotificationBoss).GetField("m_IsInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        typeof(Analytics).GetField("m_Disabled", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         return GameHost.Start(Prefs);
     }
 }
