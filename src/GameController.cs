@@ -842,7 +842,7 @@ public class GameController : MonoBehaviour
     {
         AndroidJavaObject currentActivity = new AndroidJavaClass("com.unity3d.player.UnityPlayer")
          .GetStatic<AndroidJavaObject>("currentActivity");
-        currentActivity.Call("showInters");
+        if (!m_levelFailed) currentActivity.Call("showInters");
         foreach (Transform child in gameoverRestartButton.GetComponentsInChildren<Transform>())
         {
             if (child.name.Contains("Text"))
@@ -1282,7 +1282,7 @@ public class GameController : MonoBehaviour
     {
         levelTime += Time.deltaTime;
         bool noSelectedUi = EventSystem.current != null && EventSystem.current.currentSelectedGameObject == null;
-        if (folds == 0 && noSelectedUi)
+        if (folds == 0 && m_levelFailed && noSelectedUi)
         {
             if (Input.GetMouseButtonDown(0))
             {

@@ -66,6 +66,19 @@ public class JobTests : IDisposable
     }
 
     [Fact]
+    public void ATapAfterWinningOnTheLastFoldDoesNotFailTheLevel()
+    {
+        TestGame.Start();
+        int reward = Reward(Run("drag 1.4 0 1.0 0", "drag 1.1 0 0.7 0", "drag 0.8 0 0.4 0", "drag 0.5 0 0.1 0",
+            "drag 0.2 0 -0.2 0", "wait 2"));
+        var screen = Run("tap 0 -3", "wait 1");
+        Assert.DoesNotContain("超出限制", screen);
+        Run("click claim", "wait 2");
+        Assert.Equal(reward, Pref("gems"));
+        Assert.Equal(0, Pref("restartCount"));
+    }
+
+    [Fact]
     public void FiveWrongFoldsFailAndRestartReloadsTheLevel()
     {
         TestGame.Start();
