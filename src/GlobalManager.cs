@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using System.Runtime.InteropServices;
 using Facebook.Unity;
 using GameAnalyticsSDK;
 using UnityEngine.Networking;

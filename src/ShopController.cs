@@ -6,11 +6,9 @@
  * buttons, RefreshSkins repaints them after each change, and Update slides the content toward the
  * page picked by a swipe. TextCounterController counts a Text label from one integer to another.
  */
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using System.Runtime.InteropServices;
 using System.Collections.Generic;
 
 public class ShopController : MonoBehaviour
