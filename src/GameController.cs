@@ -327,8 +327,7 @@ public class GameController : MonoBehaviour
         {
             startX = endX;
             startY = endY;
-            var ept = polygon[i++];
-            endPoint = ept;
+            endPoint = polygon[i++];
             endX = endPoint.x;
             endY = endPoint.y;
             inside ^= (endY > pointY ^ startY > pointY) /* ? pointY inside [startY;endY] segment ? */
@@ -478,11 +477,11 @@ public class GameController : MonoBehaviour
             bonusRemainingUi.SetActive(true);
 
             var bonusSeed = Mathf.Max(0,
-                Mathf.FloorToInt((float)((levelNumber / GlobalManager.GetInstance().levelsPerBonus) - 1)));
+                Mathf.FloorToInt((levelNumber / GlobalManager.GetInstance().levelsPerBonus) - 1));
 
             if (bonusSeed >= bonusLevels.Count)
             {
-                var randomSeed = Mathf.FloorToInt((float)(bonusSeed / bonusLevels.Count));
+                var randomSeed = Mathf.FloorToInt(bonusSeed / bonusLevels.Count);
                 var savedState = UnityEngine.Random.state;
                 UnityEngine.Random.InitState(randomSeed);
                 var seed = new List<int>();
@@ -1344,7 +1343,7 @@ public class GameController : MonoBehaviour
         if (playing)
         {
             var targetPercentage = CheckOverlapPercentage();
-            if ((targetPercentage) >= completePercentage)
+            if (targetPercentage >= completePercentage)
             {
                 sinceWinTime = 0.5f;
                 level.startColor = level.endColor = targetColor = Color.green;
@@ -1360,7 +1359,7 @@ public class GameController : MonoBehaviour
                 level.startColor = level.endColor = targetColor = Color.white;
             }
 
-            acc.text = String.Empty + (((int)targetPercentage) + "%");
+            acc.text = (int)targetPercentage + "%";
         }
 
 

@@ -119,9 +119,9 @@ public class ShopController : MonoBehaviour
 		packSize = 1000f;
 		buttons = new List<GameObject>();
 		buttons2 = new List<GameObject>();
-		content = base.transform.GetChild(0).GetChild(0).GetComponent<RectTransform>();
+		content = transform.GetChild(0).GetChild(0).GetComponent<RectTransform>();
 		Vector2 sizeDelta = content.sizeDelta;
-		sizeDelta.x = packSize * (float)packs;
+		sizeDelta.x = packSize * packs;
 		content.sizeDelta = sizeDelta;
 		for (int j = 0; j < packs; j++)
 		{
@@ -129,15 +129,15 @@ public class ShopController : MonoBehaviour
 			List<GameObject> packButtons = (j == 0) ? buttons : buttons2;
 			for (int i = 0; i < packSkins.Length; i++)
 			{
-				GameObject button = UnityEngine.Object.Instantiate(shopButtonPrefab);
+				GameObject button = Instantiate(shopButtonPrefab);
 				packButtons.Add(button);
 				Transform iconHolder = button.transform.GetChild(0);
 				button.name = packSkins[i].name;
-				button.transform.SetParent(base.transform.GetChild(0).GetChild(0));
+				button.transform.SetParent(transform.GetChild(0).GetChild(0));
 				// Four columns 150 apart and rows 135 apart, centred in page j. For example, with
 				// j = 0 and i = 5: x = -1000 + 500 + 0 - 220 + 150 = -570 and y = -90 - 135 =
 				// -225.
-				button.GetComponent<RectTransform>().anchoredPosition3D = new Vector3((0f - packSize) + packSize / 2f + packSize * (float)j - 220f + (float)(150 * (i % 4)), -90 - 135 * (i / 4), 0f);
+				button.GetComponent<RectTransform>().anchoredPosition3D = new Vector3(-packSize + packSize / 2f + packSize * j - 220f + 150 * (i % 4), -90 - 135 * (i / 4), 0f);
 				button.GetComponent<RectTransform>().localScale = new Vector3(0.85f, 0.85f, 1f);
 				button.GetComponent<RectTransform>().localRotation = Quaternion.Euler(Vector3.zero);
 				iconHolder.GetComponent<Image>().sprite = packSkins[i].icon;
@@ -273,7 +273,7 @@ public class ShopController : MonoBehaviour
 		Skin lockedSkin = GetRandomLockedInPack(packNumber);
 		// Unlocking needs at least one locked skin and enough gems. Pack 1 costs twice the base
 		// price, because the price is gemsPerSkin × (1 + packNumber).
-		return lockedSkin != null && !(PlayerPrefs.GetInt("gems", 0) < GlobalManager.GetInstance().gemsPerSkin * (1 + packNumber));
+		return lockedSkin != null && PlayerPrefs.GetInt("gems", 0) >= GlobalManager.GetInstance().gemsPerSkin * (1 + packNumber);
 	}
 
 	public bool CanUnlockNewSkinsInCurrentPack()
@@ -287,8 +287,8 @@ public class ShopController : MonoBehaviour
 		rouletteCounter = 30;
 		// UI input stays off until UnlockRandomSkin turns it back on.
 		Camera.main.GetComponent<GameController>().ToggleUIInput(false);
-		base.transform.GetChild(1).gameObject.SetActive(true);
-		base.transform.GetChild(2).gameObject.SetActive(true);
+		transform.GetChild(1).gameObject.SetActive(true);
+		transform.GetChild(2).gameObject.SetActive(true);
 		rouletteButtons = GetAllLockedButtons();
 		rouletteSkinPointer = UnityEngine.Random.Range(0, rouletteButtons.Count);
 		if (rouletteButtons.Count > 1)
@@ -327,15 +327,15 @@ public class ShopController : MonoBehaviour
 		{
 			// The delay is 1/counter, capped at 0.25 s. The roulette speeds up at first (about
 			// 0.034 s at 29) and slows to 0.25 s once the counter reaches 4 or less.
-			Invoke("TickRoulette", Mathf.Min(1f / (float)rouletteCounter, 0.25f));
+			Invoke("TickRoulette", Mathf.Min(1f / rouletteCounter, 0.25f));
 		}
 	}
 
 	public void UnlockRandomSkin()
 	{
 		Camera.main.GetComponent<GameController>().ToggleUIInput(true);
-		base.transform.GetChild(1).gameObject.SetActive(false);
-		base.transform.GetChild(2).gameObject.SetActive(false);
+		transform.GetChild(1).gameObject.SetActive(false);
+		transform.GetChild(2).gameObject.SetActive(false);
 		// The check covers the current page and gem balance, not the highlighted button itself.
 		if (CanUnlockNewSkinsInCurrentPack())
 		{
@@ -413,7 +413,7 @@ public class ShopController : MonoBehaviour
 		}
 		// Centres page selectedPack in the viewport. For example, with a width of 800 and page 1:
 		// -((1000 - 800) / 2 + 1000) = -1100.
-		targetContentPosition = (packSize - base.transform.GetComponent<RectTransform>().rect.width) / 2f + (float)selectedPack * packSize;
+		targetContentPosition = (packSize - transform.GetComponent<RectTransform>().rect.width) / 2f + selectedPack * packSize;
 		targetContentPosition *= -1f;
 		if (force)
 		{
@@ -506,7 +506,7 @@ public class TextCounterController : MonoBehaviour
 
 	public void Animate(int startVal, int endVal)
 	{
-		counter = (start = startVal);
+		counter = start = startVal;
 		target = endVal;
 		animating = true;
 		time = Time.time;
