@@ -24,10 +24,10 @@ public class CustomIAP : MonoBehaviour
             {
                 GameController.Instance.AdsRemoved();
                 CustomUtils.RemoveAds();
-                if (this.products != null && this.products.Count > 0)
+                if (products != null && products.Count > 0)
                 {
                     double res = 0.0;
-                    double.TryParse(this.products[0].price, out res);
+                    double.TryParse(products[0].price, out res);
                 }
             }
             else if (error != null && error.Contains("7:Item Already Owned"))
@@ -45,15 +45,11 @@ public class CustomIAP : MonoBehaviour
             GameController.Instance.AdsRemoved();
             CustomUtils.RemoveAds();
         };
-        using (List<GooglePurchase>.Enumerator enumerator = IAP.androidPurchasedItems.GetEnumerator())
+        foreach (GooglePurchase purchase in IAP.androidPurchasedItems)
         {
-            while (enumerator.MoveNext())
+            if (purchase.purchaseState != GooglePurchase.GooglePurchaseState.Canceled)
             {
-                GooglePurchase purchase = enumerator.Current;
-                if (purchase.purchaseState != GooglePurchase.GooglePurchaseState.Canceled)
-                {
-                    action(string.Empty);
-                }
+                action(string.Empty);
             }
         }
     }
