@@ -189,13 +189,13 @@ public class GlobalManager : TelbetorCallbackBehaviour
 
         globalOptIn = PlayerPrefs.GetInt("GDPRConsent", 1) == 1;
 
-        BaseTenjin instance = Tenjin.getInstance("YOUR_TENJIN_API_KEY");
+        BaseTenjin tenjin = Tenjin.getInstance("YOUR_TENJIN_API_KEY");
 
         IronSource.Agent.setConsent(globalOptIn);
 
         if (globalOptIn)
         {
-            instance.OptIn();
+            tenjin.OptIn();
 
             GameAnalytics.Initialize();
 
@@ -215,11 +215,11 @@ public class GlobalManager : TelbetorCallbackBehaviour
         }
         else
         {
-            instance.OptOut();
+            tenjin.OptOut();
             Analytics.Disable();
         }
 
-        instance.Connect();
+        tenjin.Connect();
         
         CustomUtils.InitAds();
 
@@ -239,7 +239,7 @@ public class GlobalManager : TelbetorCallbackBehaviour
         if (int.TryParse(GameAnalytics.GetCommandCenterValueAsString("inter_timer"), out value))
         {
             CustomUtils.SECONDS_PER_AD = value;
-        };
+        }
 
         string text = GameAnalytics.GetCommandCenterValueAsString("numbers");
 
