@@ -51,7 +51,7 @@ public class Analytics
     
     private static bool       m_Initialized;
     private static bool       m_SuppressEditor;
-    private static Int32      m_EventNextNonce;
+    private static int        m_EventNextNonce;
     private static bool       m_Sending = false;
     private static bool       m_Disabled = false;
     private static bool       m_LoggingEnabled = false;
