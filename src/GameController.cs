@@ -841,7 +841,6 @@ public class GameController : MonoBehaviour
     {
         AndroidJavaObject currentActivity = new AndroidJavaClass("com.unity3d.player.UnityPlayer")
          .GetStatic<AndroidJavaObject>("currentActivity");
-        if (!m_levelFailed) currentActivity.Call("showInters");
         foreach (Transform child in gameoverRestartButton.GetComponentsInChildren<Transform>())
         {
             if (child.name.Contains("Text"))
@@ -851,6 +850,7 @@ public class GameController : MonoBehaviour
         }
         if (!m_levelFailed)
         {
+            currentActivity.Call("showInters");
             Analytics.LevelFailedEvent(m_currentLevel);
         }
 
